@@ -1,0 +1,108 @@
+using UnityEngine;
+using System;
+
+public class StaminaComponent : MonoBehaviour
+{
+    private CharacterStats stats;
+    private int currentLevel = 1;
+    private int currentStamina;
+    private int maxStamina;
+    private int curentDodgeRegenAmount;
+    
+    public event Action<int, int> OnStaminaChanged;
+
+    public void Initialize(CharacterStats characterStats)
+    {
+        if (characterStats == null)
+        {
+            Debug.LogError("No CharacterStats provided to StaminaComponent on " + gameObject.name + "!");
+            return;
+        }
+        
+        stats = characterStats;
+        currentLevel = stats.level;
+        // Starting stamina is the raw stat without upgrade bonuses, so a player with bonuses
+        // starts below their maximum.
+        currentStamina = stats.stamina; // start at full
+        
+        OnStaminaChanged?.Invoke(currentStamina, GetMaxStamina());
+        // The regen amount is set after the event fires, so listeners see the old value during the
+        // event.
+        curentDodgeRegenAmount = stats.staminaDefendRegenAmount;
+    }
+
+    /// <summary>
+    /// Despite its name this adds to the current amount; repeated calls stack until ClearDodgeRegen
+    /// resets it to the base value.
+    /// </summary>
+    public void SetDodgeRegen(int amount)
+    {
+        curentDodgeRegenAmount += amount;
+    }
+
+    public int GetDodgeRegenAmount()
+    {
+        return curentDodgeRegenAmount;
+    }
+
+    public void ClearDodgeRegen()
+    {
+        // Throws if Initialize never received stats.
+        curentDodgeRegenAmount = stats.staminaDefendRegenAmount;
+    }
+
+    public void UseStamina(int amount)
+    {
+        currentStamina -= amount;
+        currentStamina = Mathf.Max(currentStamina, 0); // can't go below 0
+        
+        OnStaminaChanged?.Invoke(currentStamina, GetMaxStamina());
+    }
+    
+    public void RestoreStamina(int amount)
+    {
+        currentStamina += amount;
+        currentStamina = Mathf.Min(currentStamina, GetMaxStamina()); // Can't exceed max
+        
+        OnStaminaChanged?.Invoke(currentStamina, GetMaxStamina());
+    }
+    
+    public void FullRestore()
+    {
+        currentStamina = GetMaxStamina();
+        OnStaminaChanged?.Invoke(currentStamina, GetMaxStamina());
+    }
+    
+    public void SetCurrentStamina(int value)
+    {
+        currentStamina = Mathf.Clamp(value, 0, GetMaxStamina());
+        OnStaminaChanged?.Invoke(currentStamina, GetMaxStamina());
+    }
+    
+    public void SetLevel(int level)
+    {
+        currentLevel = level;
+    }
+    
+    public bool HasStamina(int amount)
+    {
+        return currentStamina >= amount;
+    }
+    
+    public int GetCurrentStamina() => currentStamina;
+    /// <summary>
+    /// Recomputed on every call; unlike health, upgrade bonuses apply to any character, not only
+    /// the player.
+    /// </summary>
+    public int GetMaxStamina() 
+    { 
+        maxStamina = stats.stamina;
+        
+        if (UpgradesManager.Instance != null)
+        {
+            maxStamina = UpgradesManager.Instance.ApplyBonusInt(StatType.Stamina, maxStamina);
+        }
+        
+        return maxStamina;
+    }
+}

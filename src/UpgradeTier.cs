@@ -1,0 +1,9 @@
+/// <summary>
+/// Upgrade rarity, listed from most common to rarest.
+/// </summary>
+public enum UpgradeTier
+{
+    Common,
+    Uncommon,
+    Rare
+}
