@@ -642,7 +642,7 @@ public class BattleSystem : MonoBehaviour
 
             UpgradeChoiceResult result = upgradeSelectionUI.GetResult();
 
-            if (result.action != UpgradeChoiceAction.Cancel && result.chosen != null)
+            if (result.action != UpgradeChoiceAction.Skip && result.chosen != null)
             {
                 // With a free slot the pick is equipped and the chosen slot is ignored; otherwise
                 // it replaces the slot at the chosen index.

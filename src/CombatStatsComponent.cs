@@ -34,9 +34,17 @@ public class CombatStatsComponent : MonoBehaviour
         currentDodgeRate = stats.dodgeRate;
     }
 
+    /// <summary>
+    /// One level's gain, as Character.LevelUp gives it: 2 attack, 1 defense, 1 speed and 0.01 dodge
+    /// rate.
+    /// </summary>
     public void LevelUpStats()
     {
-        
+        currentLevel++;
+        currentAttack += 2;
+        currentDefense += 1;
+        currentSpeed += 1;
+        currentDodgeRate += 0.01f;
     }
 
     // ============ TEMPORARY BONUSES ============

@@ -298,8 +298,11 @@ public class Enemy : MonoBehaviour
         // attempt.
         hasTriedToInitiateCombat = true;
 
-        // try to start battle - this is atomic and checks isInCombat internally
-        if (BattleTransitionManager.Instance.StartBattle(this, gameObject))
+        // try to start battle - this is atomic and checks isInCombat internally; a boss (its name
+        // contains BOSS, as BattleSystem tells) starts the boss battle with its intro
+        bool isBoss = GetName().IndexOf("BOSS", System.StringComparison.OrdinalIgnoreCase) >= 0;
+        if (isBoss ? BattleTransitionManager.Instance.StartBossBattle(this, gameObject)
+                   : BattleTransitionManager.Instance.StartBattle(this, gameObject))
         {
             // only returns true if no battle was active
             inCombat = true;

@@ -24,8 +24,7 @@ public class HealthComponent : MonoBehaviour
 
         stats = characterStats;
 
-        // currentLevel is stored but never read in this class; max health comes only from stats
-        // and upgrades.
+        // The level raises max health, so it is set before the first full heal.
         currentLevel = stats.level;
         currentHealth = GetMaxHealth();
 
@@ -101,7 +100,8 @@ public class HealthComponent : MonoBehaviour
     public int GetMaxHealth()
     {
         // Throws if Initialize never received stats, and every setter and heal here calls this.
-        int health = stats.maxHealth;
+        // Each level above 1 adds 5, as Character.GetMaxHealth does, before upgrades apply.
+        int health = stats.maxHealth + (currentLevel - 1) * 5;
         
         // Upgrade bonuses apply only to objects tagged "Player"; enemies always use the raw stat.
         if (IsPlayer() && UpgradesManager.Instance != null)

@@ -346,7 +346,7 @@ public class LevelGenerator : MonoBehaviour
         ApplyUpgrades(progress.upgrades);
         ApplyPlayerStats(progress.playerStats);
 
-        FindFirstObjectByType<MinimapPanelFogController>()?.RebuildMap(this, forceRebuildFog: true);
+        FindFirstObjectByType<MinimapPanelFogController>()?.RebuildMap(this, clearExplored: true);
 
         SaveManager.Instance?.Save(CaptureSave());
     }

@@ -96,7 +96,8 @@ public class StaminaComponent : MonoBehaviour
     /// </summary>
     public int GetMaxStamina() 
     { 
-        maxStamina = stats.stamina;
+        // Each level above 1 adds 2, as Character.GetMaxStamina does, before upgrades apply.
+        maxStamina = stats.stamina + (currentLevel - 1) * 2;
         
         if (UpgradesManager.Instance != null)
         {

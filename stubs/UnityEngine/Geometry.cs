@@ -1,0 +1,91 @@
+// Stand-in for Unity: Rect and Bounds, written plainly for the game's scripts to run outside the engine.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Rect
+    {
+        private float m_X, m_Y, m_Width, m_Height;
+
+        public Rect(float x, float y, float width, float height) { m_X = x; m_Y = y; m_Width = width; m_Height = height; }
+
+        public float x { get => m_X; set => m_X = value; }
+        public float y { get => m_Y; set => m_Y = value; }
+        public float width { get => m_Width; set => m_Width = value; }
+        public float height { get => m_Height; set => m_Height = value; }
+
+        /// <summary>Setting xMin/yMin moves the edge and keeps xMax/yMax where they were.</summary>
+        public float xMin { get => m_X; set { float max = xMax; m_X = value; m_Width = max - m_X; } }
+        public float yMin { get => m_Y; set { float max = yMax; m_Y = value; m_Height = max - m_Y; } }
+        public float xMax { get => m_X + m_Width; set => m_Width = value - m_X; }
+        public float yMax { get => m_Y + m_Height; set => m_Height = value - m_Y; }
+
+        public Vector2 position { get => new Vector2(m_X, m_Y); set { m_X = value.x; m_Y = value.y; } }
+        public Vector2 size { get => new Vector2(m_Width, m_Height); set { m_Width = value.x; m_Height = value.y; } }
+        /// <summary>Setting the center moves the rect and keeps its size.</summary>
+        public Vector2 center
+        {
+            get => new Vector2(m_X + m_Width / 2f, m_Y + m_Height / 2f);
+            set { m_X = value.x - m_Width / 2f; m_Y = value.y - m_Height / 2f; }
+        }
+
+        /// <summary>Inclusive of the min edges, exclusive of the max edges.</summary>
+        public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+
+        /// <summary>True only when the open areas overlap (touching edges do not count).</summary>
+        public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
+
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture,
+            "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", m_X, m_Y, m_Width, m_Height);
+    }
+
+    [Serializable]
+    public struct Bounds
+    {
+        private Vector3 m_Center;
+        private Vector3 m_Extents;
+
+        public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
+
+        public Vector3 center { get => m_Center; set => m_Center = value; }
+        public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
+        /// <summary>Half the size.</summary>
+        public Vector3 extents { get => m_Extents; set => m_Extents = value; }
+        public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
+        public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }
+
+        public void SetMinMax(Vector3 min, Vector3 max)
+        {
+            m_Extents = (max - min) * 0.5f;
+            m_Center = min + m_Extents;
+        }
+
+        /// <summary>Grows the bounds to include the point.</summary>
+        public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
+        /// <summary>Grows the bounds to include the other bounds.</summary>
+        public void Encapsulate(Bounds bounds)
+        {
+            Encapsulate(bounds.center - bounds.extents);
+            Encapsulate(bounds.center + bounds.extents);
+        }
+
+        /// <summary>True when the point is inside or on the boundary.</summary>
+        public bool Contains(Vector3 point)
+        {
+            Vector3 lo = min, hi = max;
+            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
+        }
+
+        /// <summary>True when the boxes overlap or touch.</summary>
+        public bool Intersects(Bounds b)
+        {
+            Vector3 lo = min, hi = max, blo = b.min, bhi = b.max;
+            return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
+        }
+
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture,
+            "Center: {0}, Extents: {1}", m_Center, m_Extents);
+    }
+}
