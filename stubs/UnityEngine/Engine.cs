@@ -79,6 +79,9 @@ namespace UnityEngine
 
         static Engine() => Reset();
 
+        /// <summary>Every loaded scene in load order, the DontDestroyOnLoad scene among them once used.</summary>
+        public static Scene[] LoadedScenes => scenes.FindAll(s => s.loaded).ConvertAll(s => new Scene(s)).ToArray();
+
         /// <summary>Registers the code that builds a scene's objects; SceneManager runs it when the scene loads.</summary>
         public static void RegisterScene(string name, Action build) => builders[name] = build;
 
