@@ -90,7 +90,7 @@ namespace UnityEngine
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(Fields))
                 {
-                    if (f.IsLiteral || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (f.IsLiteral || f.Attributes.HasFlag(FieldAttributes.NotSerialized) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     if (!engineType && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))) continue;
                     list.Add(f);
                 }
@@ -120,7 +120,7 @@ namespace UnityEngine
             }
             var type = value.GetType();
             if (type.IsValueType) return value;
-            if (!type.IsSerializable) { keep = true; return value; }
+            if (!type.Attributes.HasFlag(TypeAttributes.Serializable)) { keep = true; return value; }
             var copy = Activator.CreateInstance(type, true);
             CopyFields(value, copy, map);
             return copy;

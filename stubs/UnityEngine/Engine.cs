@@ -58,9 +58,16 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Clears every scene, object, time, key, preference and registration, as a fresh start of the player.</summary>
+        /// <summary>Ends every object and clears scenes, time, keys, preferences and registrations, as a fresh start of the player.</summary>
         public static void Reset()
         {
+            foreach (var scene in scenes)
+                foreach (var root in scene.roots)
+                    foreach (var go in Walk(root))
+                    {
+                        go.destroyed = true;
+                        foreach (var c in go.components) c.destroyed = true;
+                    }
             behaviours.Clear(); colliders.Clear(); bodies.Clear(); destroyQueue.Clear(); invokes.Clear();
             coroutines.Clear(); scenes.Clear(); builders.Clear(); sceneOps.Clear(); resources.Clear();
             keysHeld.Clear(); keysDown.Clear(); keysPending.Clear(); keysToRelease.Clear();
