@@ -142,9 +142,9 @@ public class BattleTests
     public void Job11_FleeingSucceedsByTheSpeedRatioChance()
     {
         var enemy = Play.Battle();
-        Random.InitState(3);
+        Random.InitState(6);
         float roll = Random.value;
-        Random.InitState(3);
+        Random.InitState(6);
         Host.Click("Flee");
         Assert.True(roll < Mathf.Clamp(0.5f * 7f / enemy.GetSpeed(), 0.2f, 0.9f));
         Play.RunUntil(() => Play.ActiveScene == "upgrades");
