@@ -147,7 +147,7 @@ public class BattleTests
         Random.InitState(6);
         Host.Click("Flee");
         Assert.True(roll < Mathf.Clamp(0.5f * 7f / enemy.GetSpeed(), 0.2f, 0.9f));
-        Play.RunUntil(() => Play.ActiveScene == "upgrades");
-        Assert.True(enemy != null && enemy.enabled);
+        Play.RunUntil(() => enemy.enabled);
+        Assert.Equal("upgrades", Play.ActiveScene);
     }
 }
