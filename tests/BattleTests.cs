@@ -122,6 +122,19 @@ public class BattleTests
     }
 
     [Fact]
+    public void Job11_AnEnemyWithoutAttacksStrikesWithItsAttackLessDefense()
+    {
+        var enemy = Play.Battle(setup: () =>
+        {
+            Assets.Slime.attacks = Assets.Goblin.attacks = new AttackData[0];
+            Assets.Slime.attack = Assets.Goblin.attack = 20;
+        });
+        Host.Click("Defend");
+        Play.UntilPlayerTurn();
+        Assert.Equal(100 - (10 - Player.Instance.GetDefense()), Player.Instance.GetCurrentHealth());
+    }
+
+    [Fact]
     public void Job11_AStunnedEnemyLosesItsTurnWhileDamageOverTimeTicks()
     {
         var enemy = Play.Battle();
