@@ -32,7 +32,6 @@ namespace UnityEngine
         }
 
         /// <summary>Inclusive of the min edges, exclusive of the max edges.</summary>
-        public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 
         /// <summary>True only when the open areas overlap (touching edges do not count).</summary>
         public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
@@ -78,12 +77,6 @@ namespace UnityEngine
             return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
         }
 
-        /// <summary>True when the boxes overlap or touch.</summary>
-        public bool Intersects(Bounds b)
-        {
-            Vector3 lo = min, hi = max, blo = b.min, bhi = b.max;
-            return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
-        }
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture,
             "Center: {0}, Extents: {1}", m_Center, m_Extents);

@@ -5,11 +5,6 @@ namespace UnityEngine
 {
     public static class Mathf
     {
-        public const float PI = (float)System.Math.PI;
-        public const float Infinity = float.PositiveInfinity;
-        public const float Deg2Rad = PI / 180f;
-        public const float Rad2Deg = 180f / PI;
-        public static readonly float Epsilon = float.Epsilon;
 
         public static float Abs(float f) => System.Math.Abs(f);
         public static int Abs(int value) => System.Math.Abs(value);
@@ -25,8 +20,6 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         /// <summary>Fraction of the way value lies from a to b, clamped to [0,1]; 0 when a == b.</summary>
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
-        public static float MoveTowards(float current, float target, float maxDelta)
-            => Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
 
         /// <summary>Rounds to the nearest integer, halves to even (as Unity does).</summary>
         public static int RoundToInt(float f) => (int)System.Math.Round(f);
@@ -35,16 +28,9 @@ namespace UnityEngine
 
         public static float Pow(float f, float p) => (float)System.Math.Pow(f, p);
         public static float Exp(float power) => (float)System.Math.Exp(power);
-        public static float Sqrt(float f) => (float)System.Math.Sqrt(f);
         public static float Sin(float f) => (float)System.Math.Sin(f);
         public static float Cos(float f) => (float)System.Math.Cos(f);
-        public static float Acos(float f) => (float)System.Math.Acos(f);
-        public static float Atan2(float y, float x) => (float)System.Math.Atan2(y, x);
         /// <summary>1 for zero or positive, -1 for negative.</summary>
         public static float Sign(float f) => f >= 0f ? 1f : -1f;
-
-        /// <summary>True when a and b differ by less than a small relative tolerance (as Unity).</summary>
-        public static bool Approximately(float a, float b)
-            => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
     }
 }

@@ -55,16 +55,6 @@ namespace UnityEngine
             };
         }
 
-        /// <summary>Transforms a point, including the perspective divide by w.</summary>
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            w = 1f / w;
-            return new Vector3(
-                (m00 * p.x + m01 * p.y + m02 * p.z + m03) * w,
-                (m10 * p.x + m11 * p.y + m12 * p.z + m13) * w,
-                (m20 * p.x + m21 * p.y + m22 * p.z + m23) * w);
-        }
 
         /// <summary>Transforms a point by the upper 3x4 part only (no projection).</summary>
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(

@@ -106,7 +106,7 @@ namespace UnityEngine
             return new Quaternion((float)qx, (float)qy, (float)qz, (float)qw).normalized;
         }
 
-        public static Quaternion AngleAxis(float angle, Vector3 axis)
+        private static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             Vector3 a = axis.normalized;
             if (a.sqrMagnitude < 1e-10f) return identity;
@@ -115,10 +115,10 @@ namespace UnityEngine
             return new Quaternion(a.x * s, a.y * s, a.z * s, (float)System.Math.Cos(h));
         }
 
-        public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+        private static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
         /// <summary>Angle in degrees between two rotations (0 when they count as equal).</summary>
-        public static float Angle(Quaternion a, Quaternion b)
+        private static float Angle(Quaternion a, Quaternion b)
         {
             float dot = Dot(a, b);
             if (dot > 1f - 1e-6f) return 0f;

@@ -34,7 +34,6 @@ namespace UnityEngine
 
         public IndexFormat indexFormat { get; set; }
         public bool isReadable => true;
-        public int vertexCount => verts.Length;
         public int subMeshCount => submeshes.Count;
         public Bounds bounds { get; set; }
 
@@ -51,7 +50,6 @@ namespace UnityEngine
             set { submeshes = new List<int[]> { (int[])value.Clone() }; version++; RecalculateBounds(); }
         }
 
-        public int[] GetTriangles(int submesh) => (int[])submeshes[submesh].Clone();
 
         public void RecalculateBounds()
         {
@@ -265,7 +263,5 @@ namespace UnityEngine
         public bool applyRootMotion { get; set; }
         public void SetFloat(string name, float value) => parameters[name] = value;
         public void SetBool(string name, bool value) => parameters[name] = value;
-        public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine.SceneManagement
         public string name => data?.name;
         public bool isLoaded => data != null && data.loaded;
         public int handle => data?.handle ?? 0;
-        public bool IsValid() => data != null;
 
         public GameObject[] GetRootGameObjects()
         {
