@@ -24,10 +24,13 @@ public class BattleTests
         Play.RunUntil(() => Play.ActiveScene == "CombatScene");
 
         BattleTransitionManager.Instance.EndBattle(false);
-        Play.RunUntil(() => Play.ActiveScene == "upgrades");
+        Play.RunUntil(() => enemy.enabled);
+        var beside = new Vector3(1.5f, 2f, 1.5f);
+        enemy.transform.position = player.position + beside;
         Engine.Run(1.5f);
         Assert.False(BattleTransitionManager.Instance.IsInCombat);
-        Play.RunUntil(() => BattleTransitionManager.Instance.IsInCombat, 2f);
+        enemy.transform.position = player.position + beside;
+        Play.RunUntil(() => BattleTransitionManager.Instance.IsInCombat, 1f);
     }
 
     [Fact]

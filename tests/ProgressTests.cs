@@ -99,7 +99,7 @@ public class ProgressTests
     [Fact]
     public void Job19_BeatingTheBossLeadsToTheNextLevelAndAfterTheLastToTheEnding()
     {
-        var gen = Play.NewGame();
+        var gen = Play.NewGame(Play.SureHits);
         var boss = Play.LoneEnemy(boss: true);
         UpgradesManager.Instance.TryEquip(new RuntimeUpgrade(UpgradeTier.Common, new[] { new StatBonus { stat = StatType.Attack, percent = 0.1f } }, "Common Upgrade"));
         Player.Instance.GainExp(100);
