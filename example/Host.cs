@@ -136,7 +136,7 @@ public static class Host
         return sb.ToString();
     }
 
-    /// <summary>Top row first: '#' a tile in full colour, '.' an explored one dimmed, ' ' unseen or empty.</summary>
+    /// <summary>Top row first: '#' floor in view, '.' floor explored, 'W' a wall seen, ' ' unseen or empty.</summary>
     static string Minimap(Texture2D map)
     {
         var pixels = map.GetPixels32();
@@ -147,7 +147,7 @@ public static class Host
             for (int x = 0; x < map.width; x++)
             {
                 var c = pixels[x + y * map.width];
-                row[x] = c.a == 0 ? ' ' : (c.r > 200 || (c.r == 0 && c.g == 0)) ? '#' : '.';
+                row[x] = c.a == 0 ? ' ' : c.r == 0 ? 'W' : c.r > 200 ? '#' : '.';
             }
             sb.AppendLine(new string(row).TrimEnd());
         }
