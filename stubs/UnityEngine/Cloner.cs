@@ -15,7 +15,8 @@ namespace UnityEngine
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Dictionary<Type, List<FieldInfo>> fieldCache = new Dictionary<Type, List<FieldInfo>>();
 
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays, (Vector3 position, Quaternion rotation)? at) where T : Object
+        /// <summary>Under a parent the copy keeps its local place, unless a world position and rotation are given.</summary>
+        public static T Instantiate<T>(T original, Transform parent, (Vector3 position, Quaternion rotation)? at) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source == null) throw new ArgumentException("The Object you want to instantiate is null or not a GameObject or Component.");
@@ -30,7 +31,7 @@ namespace UnityEngine
                     if (pair.Key is Component c && !(c is Transform)) CopyFields(c, (Component)pair.Value, map);
 
                 var t = copy.transform;
-                if (parent != null) t.SetParent(parent, worldPositionStays && at == null);
+                if (parent != null) t.SetParent(parent, false);
                 if (at.HasValue) { t.position = at.Value.position; t.rotation = at.Value.rotation; }
                 else if (parent == null) { t.position = source.transform.position; t.rotation = source.transform.rotation; }
             }

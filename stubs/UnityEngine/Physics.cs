@@ -294,7 +294,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        static readonly Vector3 Gravity = new Vector3(0f, -9.81f, 0f);
         const int DefaultRaycastLayers = ~(1 << 2);
         const float Skin = 0.05f;
 
@@ -351,7 +351,7 @@ namespace UnityEngine
             {
                 if (rb.destroyed || rb.isKinematic || !rb.gameObject.IsLive) continue;
                 var v = rb.linearVelocity;
-                if (rb.useGravity) v += gravity * dt;
+                if (rb.useGravity) v += Gravity * dt;
                 var body = rb.detectCollisions ? BodyCollider(rb) : null;
                 var move = v * dt;
                 if (body != null)

@@ -51,7 +51,7 @@ namespace UnityEngine
         }
 
 
-        public void RecalculateBounds()
+        void RecalculateBounds()
         {
             var b = new Bounds(verts.Length > 0 ? verts[0] : Vector3.zero, Vector3.zero);
             foreach (var v in verts) b.Encapsulate(v);

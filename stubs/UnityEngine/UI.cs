@@ -68,7 +68,6 @@ namespace UnityEngine.UI
     {
         public bool interactable { get; set; } = true;
         public Graphic targetGraphic { get; set; }
-        public bool IsInteractable() => interactable;
     }
 
     /// <summary>A click invokes onClick only while the button is active and interactable.</summary>
@@ -79,7 +78,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (isActiveAndEnabled && IsInteractable()) onClick.Invoke();
+            if (isActiveAndEnabled && interactable) onClick.Invoke();
         }
     }
 
@@ -98,18 +97,17 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (isActiveAndEnabled && IsInteractable()) isOn = !isOn;
+            if (isActiveAndEnabled && interactable) isOn = !isOn;
         }
     }
 
-    /// <summary>The value stays between minValue and maxValue; a change fires onValueChanged.</summary>
+    /// <summary>The value stays between 0 and maxValue; a change fires onValueChanged.</summary>
     public class Slider : Selectable
     {
         public class SliderEvent : UnityEvent<float> { }
-        float current, min, max = 1f;
+        float current, max = 1f;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
-        public float minValue { get => min; set { min = value; this.value = current; } }
         public float maxValue { get => max; set { max = value; this.value = current; } }
 
         public float value
@@ -117,7 +115,7 @@ namespace UnityEngine.UI
             get => current;
             set
             {
-                float clamped = Mathf.Clamp(value, min, max);
+                float clamped = Mathf.Clamp(value, 0f, max);
                 if (clamped == current) return;
                 current = clamped;
                 onValueChanged.Invoke(clamped);
