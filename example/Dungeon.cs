@@ -2,7 +2,6 @@
 // camera, the managers kept across scenes, the puzzle panels, the HUD with minimap and pause menu,
 // and the sound.
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using static Build;

@@ -77,7 +77,6 @@ namespace UnityEngine
             return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
         }
 
-
         public override string ToString() => string.Format(CultureInfo.InvariantCulture,
             "Center: {0}, Extents: {1}", m_Center, m_Extents);
     }

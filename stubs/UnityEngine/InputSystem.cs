@@ -7,32 +7,23 @@ namespace UnityEngine.InputSystem
 {
     public class InputActionMap : IDisposable
     {
-        readonly List<InputAction> actions = new List<InputAction>();
-        public string name { get; }
-        public bool enabled { get; private set; }
+        internal bool enabled;
 
-        public InputActionMap(string name) { this.name = name; }
+        public InputActionMap(string name) { }
 
-        public InputAction AddAction(string name)
-        {
-            var action = new InputAction(name, this);
-            actions.Add(action);
-            return action;
-        }
+        public InputAction AddAction(string name) => new InputAction(this);
 
         public void Enable() => enabled = true;
         public void Disable() => enabled = false;
-        public void Dispose() { enabled = false; actions.Clear(); }
+        public void Dispose() => enabled = false;
     }
 
     public class InputAction
     {
         readonly InputActionMap map;
         readonly List<Dictionary<string, KeyCode>> composites = new List<Dictionary<string, KeyCode>>();
-        public string name { get; }
-        public bool enabled => map.enabled;
 
-        internal InputAction(string name, InputActionMap map) { this.name = name; this.map = map; }
+        internal InputAction(InputActionMap map) { this.map = map; }
 
         /// <summary>Only "2DVector" composites, with Up, Down, Left and Right parts.</summary>
         public CompositeSyntax AddCompositeBinding(string composite)
@@ -46,7 +37,7 @@ namespace UnityEngine.InputSystem
         public TValue ReadValue<TValue>() where TValue : struct
         {
             Vector2 best = Vector2.zero;
-            if (enabled)
+            if (map.enabled)
                 foreach (var parts in composites)
                 {
                     var v = new Vector2(Part(parts, "Right") - Part(parts, "Left"), Part(parts, "Up") - Part(parts, "Down"));

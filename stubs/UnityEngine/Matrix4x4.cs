@@ -55,7 +55,6 @@ namespace UnityEngine
             };
         }
 
-
         /// <summary>Transforms a point by the upper 3x4 part only (no projection).</summary>
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
             m00 * p.x + m01 * p.y + m02 * p.z + m03,

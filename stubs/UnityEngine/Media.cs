@@ -7,10 +7,8 @@ namespace UnityEngine
 {
     public sealed class AudioClip : Object
     {
-        public float length { get; private set; }
-
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-            => new AudioClip { name = name, length = (float)lengthSamples / frequency };
+            => new AudioClip { name = name };
     }
 
     public static class AudioListener
@@ -67,8 +65,7 @@ namespace UnityEngine.Video
         public bool isLooping { get; set; }
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
-        public double time { get; set; }
-        public double length => clip?.length ?? 0;
+        double time;
 
         public void Prepare()
         {
@@ -90,7 +87,7 @@ namespace UnityEngine.Video
         {
             if (!isPlaying) return;
             time += Time.unscaledDeltaTime;
-            if (time < length) return;
+            if (time < (clip?.length ?? 0)) return;
             if (isLooping) time = 0;
             else isPlaying = false;
             loopPointReached?.Invoke(this);

@@ -18,7 +18,6 @@ namespace UnityEngine
         internal virtual string GetName() => objectName;
         internal virtual void SetName(string value) => objectName = value;
 
-
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
 
         /// <summary>A destroyed object compares equal to null, as in Unity.</summary>
@@ -90,7 +89,6 @@ namespace UnityEngine
         }
 
         public Transform transform => transformComponent;
-        public GameObject gameObject => this;
         public Scene scene => new Scene(transform.root.gameObject.sceneData);
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => activeSelfValue && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);

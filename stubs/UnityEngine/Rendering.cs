@@ -50,7 +50,6 @@ namespace UnityEngine
             set { submeshes = new List<int[]> { (int[])value.Clone() }; version++; RecalculateBounds(); }
         }
 
-
         void RecalculateBounds()
         {
             var b = new Bounds(verts.Length > 0 ? verts[0] : Vector3.zero, Vector3.zero);
@@ -119,10 +118,9 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
-        public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
-        public Material(Material source) { shader = source.shader; color = source.color; name = source.name; }
+        public Material(Shader shader) { name = shader?.name ?? ""; }
+        public Material(Material source) { color = source.color; name = source.name; }
     }
 
     public class Renderer : Component
@@ -220,9 +218,7 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public class Camera : Behaviour

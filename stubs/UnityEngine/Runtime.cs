@@ -92,7 +92,6 @@ namespace UnityEngine
         public int width;
         public int height;
         public RefreshRate refreshRateRatio;
-        public override string ToString() => $"{width} x {height} @ {refreshRateRatio.value}Hz";
     }
 
     /// <summary>A plain display: a fixed list of modes, the current one and the window mode.</summary>
@@ -106,8 +105,6 @@ namespace UnityEngine
         public static Resolution[] resolutions => (Resolution[])modes.Clone();
         public static Resolution currentResolution { get; private set; }
         public static bool fullScreen { get; set; }
-        public static int width => currentResolution.width;
-        public static int height => currentResolution.height;
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {

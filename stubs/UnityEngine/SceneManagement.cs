@@ -13,7 +13,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => data?.name;
         public bool isLoaded => data != null && data.loaded;
-        public int handle => data?.handle ?? 0;
 
         public GameObject[] GetRootGameObjects()
         {
@@ -24,7 +23,7 @@ namespace UnityEngine.SceneManagement
         public static bool operator ==(Scene a, Scene b) => a.data == b.data;
         public static bool operator !=(Scene a, Scene b) => a.data != b.data;
         public override bool Equals(object obj) => obj is Scene s && s.data == data;
-        public override int GetHashCode() => handle;
+        public override int GetHashCode() => data?.handle ?? 0;
     }
 
     public static class SceneManager
