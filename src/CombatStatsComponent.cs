@@ -71,8 +71,13 @@ public class CombatStatsComponent : MonoBehaviour
         temporaryDodgeRateBonus = 0f;
     }
 
+    /// <summary>
+    /// The base stats plus one LevelUpStats gain per level above the asset's level.
+    /// </summary>
     public void SetLevel(int level)
     {
+        Initialize(stats);
+        while (currentLevel < level) LevelUpStats();
         currentLevel = level;
     }
 

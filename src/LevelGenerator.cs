@@ -669,8 +669,6 @@ public class LevelGenerator : MonoBehaviour
         ApplyInventory(save.inventory);
         ApplyUpgrades(save.upgrades);
         ApplyPlayerStats(save.playerStats);
-
-        IsGenerated = true;
     }
 
     /// <summary>
@@ -722,7 +720,7 @@ public class LevelGenerator : MonoBehaviour
 
     /// <summary>
     /// Experience is set first. Health and stamina then take the same level before their current
-    /// values are set, which suggests the maximums depend on level.
+    /// values are set, because the maximums depend on level. The combat stats take it too.
     /// </summary>
     void ApplyPlayerStats(PlayerStatsSave s)
     {
@@ -748,6 +746,8 @@ public class LevelGenerator : MonoBehaviour
             st.SetLevel(s.level);
             st.SetCurrentStamina(s.stamina);
         }
+
+        player.GetComponent<CombatStatsComponent>()?.SetLevel(s.level);
     }
 
 
@@ -755,6 +755,7 @@ public class LevelGenerator : MonoBehaviour
     /// <summary>
     /// Restores the saved player transform. The body is made kinematic and its velocities are
     /// zeroed for one physics step so that it does not keep moving or fall while being moved.
+    /// IsGenerated is set only once the player has been placed, as in DelayedTeleport.
     /// </summary>
     IEnumerator DelayedTeleport_Loaded(GameSave save)
     {
@@ -779,15 +780,16 @@ public class LevelGenerator : MonoBehaviour
 
             if (rb != null) rb.isKinematic = false;
         }
+
+        IsGenerated = true;
     }
 
 
 
     /// <summary>
     /// Doors are restored from their saved transforms. The minigame type is worked out again from
-    /// the seed and the cell, which is rounded from the world position. Because the door is placed
-    /// half a tile off its cell, this cell can differ from the one used when the door was
-    /// generated.
+    /// the seed and the cell the door was generated for: the world position less the half tile it
+    /// was placed off that cell, along the door's facing.
     /// </summary>
     void SpawnDoors_FromSave(GameSave save)
     {
@@ -814,8 +816,9 @@ public class LevelGenerator : MonoBehaviour
 
                 var Interac_prefab = Interac.GetComponent<Interactable>();
 
-                int cellX = Mathf.RoundToInt(d.position.x / tileSizeX);
-                int cellY = Mathf.RoundToInt(d.position.z / tileSizeZ);
+                Vector3 facing = d.rotation * Vector3.right;
+                int cellX = Mathf.RoundToInt(d.position.x / tileSizeX - facing.x / 2f);
+                int cellY = Mathf.RoundToInt(d.position.z / tileSizeZ - facing.z / 2f);
 
                 if (Interac_prefab != null)
                 {

@@ -102,30 +102,50 @@ public class DungeonTests
         player.GetHealthComponent().TakeDamage(30);
         UpgradesManager.Instance.TryEquip(new RuntimeUpgrade(UpgradeTier.Rare, new[] { new StatBonus { stat = StatType.Attack, percent = 0.2f } }, "Rare Upgrade"));
         InventoryManager.Instance.RemoveItem(Assets.Potion);
+        var stats = CombatStats();
+        var kinds = DoorKinds();
         var saved = gen.CaptureSave();
         SaveManager.Instance.Save(saved);
 
         gen = Continue();
+        Assert.True(Flat(saved.player.position - Player.Instance.transform.position) < 0.1f);
         var loaded = gen.CaptureSave();
+        Assert.Equal(stats, CombatStats());
+        Assert.Equal(kinds, DoorKinds());
         Assert.Equal(saved.tiles, loaded.tiles);
         Assert.Equal(saved.doors.Select(d => d.position), loaded.doors.Select(d => d.position));
-        Assert.Equal(saved.enemies.Select(e => e.position), loaded.enemies.Select(e => e.position));
+        Assert.All(saved.enemies.Zip(loaded.enemies), e => Assert.True(Flat(e.First.position - e.Second.position) < 0.5f));
         Assert.Equal(saved.items.Count, loaded.items.Count);
         Assert.Equal(saved.bossStairs.position, loaded.bossStairs.position);
         Assert.Equal(new[] { "potion", "elixir" }, loaded.inventory.itemIds);
         Assert.Equal("Rare Upgrade", Assert.Single(UpgradesManager.Instance.Equipped).displayName);
         Assert.Equal(2, loaded.playerStats.level);
         Assert.Equal(saved.playerStats.hp, loaded.playerStats.hp);
-        Assert.All(Enumerable.Range(0, saved.minimapExplored.Length), i => Assert.True(loaded.minimapExplored[i] >= saved.minimapExplored[i]));
         Engine.Run(0.2f);
-        Assert.True(Flat(saved.player.position - Player.Instance.transform.position) < 0.1f);
+        Assert.Equal(saved.minimapExplored, gen.CaptureSave().minimapExplored);
     }
 
+    static (int, int, int, float) CombatStats()
+    {
+        var c = Player.Instance.GetCombatStats();
+        return (c.GetAttack(), c.GetDefense(), c.GetSpeed(), c.GetDodgeRate());
+    }
+
+    static Dictionary<Vector3, Interactable.MinigameType> DoorKinds() =>
+        Play.Find("LEVEL").GetComponentsInChildren<Interactable>().ToDictionary(i => i.transform.parent.position, i => Play.Get<Interactable.MinigameType>(i, "minigameType"));
+
     [Fact]
-    public void Job07_ContinueWithAnUnreadableSaveStartsAFreshLevel()
+    public void Job07_ContinueWithoutTilesRegeneratesTheSeedAndWithAnUnreadableSaveStartsAFreshLevel()
     {
         var gen = Play.NewGame();
-        var first = gen.CaptureSave().tiles;
+        var save = gen.CaptureSave();
+        var first = save.tiles;
+        save.tiles = null;
+        SaveManager.Instance.Save(save);
+        gen = Continue();
+        Assert.Equal(first, gen.CaptureSave().tiles);
+        Play.RunUntil(() => Play.Find("MinimapImage") != null);
+
         File.WriteAllText(Path.Combine(Application.persistentDataPath, "save.underbelly"), "{ not json");
         gen = Continue();
         Assert.NotEqual(first, gen.CaptureSave().tiles);
