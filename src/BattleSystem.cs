@@ -476,9 +476,8 @@ public class BattleSystem : MonoBehaviour
         playerIsDefending = false;
         
         // Check if player is defeated (already handled in attack methods)
+        if (currentState == BattleState.Defeat) yield break;
         currentState = BattleState.PlayerTurn;
-        // Also runs after a Defeat coroutine has finished, so the menu may reopen while the scene
-        // unloads.
         battleUI.SetButtonsInteractable(true);
         battleUI.ShowActionMenu();
     }

@@ -446,6 +446,10 @@ public class BattleUI : MonoBehaviour
     // Coroutine version for waiting
     public IEnumerator ShowDialogCoroutine(string message)
     {
+        // Stops a message ShowDialog is still typing, as ShowDialog does.
+        if (currentTextCoroutine != null)
+            StopCoroutine(currentTextCoroutine);
+
         dialogPanel.SetActive(true);
         yield return TypeText(message);
     }

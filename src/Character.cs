@@ -36,15 +36,13 @@ public class Character : MonoBehaviour
             return;
         }
 
-        // Health starts at the base max, not at GetMaxHealth, which only matches it when the base
-        // level is 1.
         currentLevel = baseStats.level;
-        currentHealth = baseStats.maxHealth;
+        currentHealth = GetMaxHealth();
         currentAttack = baseStats.attack;
         currentDefense = baseStats.defense;
         currentSpeed = baseStats.movementSpeed;
         currentDodgeRate = baseStats.dodgeRate;
-        currentStamina = baseStats.stamina;
+        currentStamina = GetMaxStamina();
         currentExp = 0;
     }
 

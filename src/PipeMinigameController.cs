@@ -413,7 +413,7 @@ public class PipeMinigameController : MonoBehaviour
         }
 
         // The countdown runs out only if the player did not start the flow.
-        yield return StartCoroutine(FlowAlongPath());
+        StartFlow();
     }
 
     public void StartFlowEarly()

@@ -98,8 +98,11 @@ public class BattleTests
         var stamina = Player.Instance.GetStaminaComponent();
         stamina.UseStamina(5);
         var enemyAttack = new EnemyBattleAI(enemy, enemy.GetStatsManager().GetBaseStats()).SelectAttack();
+        Play.Put(BattleUI.Instance, "textSpeed", 0.1f);
         Host.Click("Defend");
         Assert.Equal(7, stamina.GetCurrentStamina());
+        var dialog = Play.Get<TMPro.TMP_Text>(BattleUI.Instance, "dialogText");
+        Play.RunUntil(() => dialog.text == $"{enemy.GetName()} used {enemyAttack.attackName}! (Damage reduced by defending)");
         Play.UntilPlayerTurn();
         int halved = Mathf.RoundToInt(Hit(enemyAttack, enemy.GetAttack(), Player.Instance.GetDefense()) * 0.5f);
         Assert.Equal(100 - halved, Player.Instance.GetCurrentHealth());
@@ -125,7 +128,7 @@ public class BattleTests
     }
 
     [Fact]
-    public void Job11_AnEnemyWithoutAttacksStrikesWithItsAttackLessDefense()
+    public void Job11_AnEnemyWithoutAttacksStrikesWithItsAttackLessDefenseUntilThePlayerDies()
     {
         var enemy = Play.Battle(setup: () =>
         {
@@ -135,6 +138,11 @@ public class BattleTests
         Host.Click("Defend");
         Play.UntilPlayerTurn();
         Assert.Equal(100 - (10 - Player.Instance.GetDefense()), Player.Instance.GetCurrentHealth());
+
+        Player.Instance.GetHealthComponent().SetCurrentHealth(1);
+        Host.Click("Defend");
+        Play.RunUntil(() => Play.State == BattleState.Defeat);
+        Play.RunUntil(() => { Assert.Null(Play.Find("ActionMenu")); return Play.ActiveScene == "upgrades"; });
     }
 
     [Fact]

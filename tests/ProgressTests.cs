@@ -62,6 +62,15 @@ public class ProgressTests
         character.TakeDamage(500);
         Assert.False(character.IsAlive());
         Assert.Equal(0, character.GetCurrentHealth());
+
+        var veteran = new GameObject("Veteran");
+        veteran.SetActive(false);
+        var third = veteran.AddComponent<Character>();
+        Assets.Hero.level = 3;
+        Play.Put(third, "baseStats", Assets.Hero);
+        veteran.SetActive(true);
+        Assert.Equal(110, third.GetCurrentHealth());
+        Assert.Equal(14, third.GetCurrentStamina());
     }
 
     [Fact]

@@ -41,7 +41,7 @@ public class PuzzleTests
     }
 
     [Fact]
-    public void Job16_TurningThePipesAlongThePathLetsTheWaterOpenTheDoor()
+    public void Job16_TurningThePipesAlongThePathLetsTheWaterOpenTheDoorAfterTheCountdown()
     {
         var interactable = OpenPuzzle(Interactable.MinigameType.Pipe);
         var pipes = Object.FindFirstObjectByType<PipeMinigameController>();
@@ -53,7 +53,8 @@ public class PuzzleTests
             int back = i == 0 ? 3 : Side(path[i - 1] - path[i]), next = Side(path[i + 1] - path[i]);
             while (!Open(tile, back) || !Open(tile, next)) tile.OnPointerClick(null);
         }
-        Host.Click("StartFlow");
+        Play.RunUntil(() => Play.Text("Countdown") == "");
+        Assert.Null(Play.Find("StartFlow"));
         Play.RunUntil(() => Play.Find("PipeResult") != null);
         AssertOpened(interactable, "PipeResult");
     }
@@ -66,7 +67,7 @@ public class PuzzleTests
         var start = Play.Get<List<Vector2Int>>(pipes, "solutionPath")[0];
         var tile = Play.Get<PipeTile[,]>(pipes, "tiles")[start.x, start.y];
         while (Open(tile, 3)) tile.OnPointerClick(null);
-        Engine.Run(3.5f);
+        Host.Click("StartFlow");
         Assert.Equal("The door did not open", Play.Text("PipeResult"));
         Host.Click("PipeQuit");
         Assert.Null(Play.Find("PipePanel"));
