@@ -99,12 +99,16 @@ public class MenuTests
         Assert.Equal(2, QualitySettings.GetQualityLevel());
         Assert.Equal(2, PlayerPrefs.GetInt("pref_quality", 0));
 
-        UnityEngine.SceneManagement.SceneManager.LoadScene("MAIN_MENU");
+        Host.Start();
+        Engine.PressKey(KeyCode.Return);
         Engine.Run(0.1f);
         Host.Click("Settings");
         Assert.Equal(0, Play.Find("ResolutionDropdown").GetComponent<TMP_Dropdown>().value);
         Assert.False(Play.Find("FullscreenToggle").GetComponent<Toggle>().isOn);
         Assert.Equal(0.5f, Play.Find("VolumeSlider").GetComponent<Slider>().value);
+        Assert.Equal(0.5f, AudioListener.volume);
+        Assert.False(Screen.fullScreen);
+        Assert.Equal(800, Screen.currentResolution.width);
     }
 
     [Fact]

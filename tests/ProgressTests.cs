@@ -43,7 +43,7 @@ public class ProgressTests
     [Fact]
     public void Job14_TheStandAloneCharacterFollowsTheSameRules()
     {
-        Engine.Reset();
+        Play.Reset();
         var go = new GameObject("Character");
         go.SetActive(false);
         var character = go.AddComponent<Character>();
@@ -67,7 +67,7 @@ public class ProgressTests
     [Fact]
     public void Job15_TheLoadoutLearnsReplacesAndForgetsWithinItsSlots()
     {
-        Engine.Reset();
+        Play.Reset();
         var stats = ScriptableObject.CreateInstance<CharacterStats>();
         var attacks = new AttackData[5];
         for (int i = 0; i < attacks.Length; i++) attacks[i] = ScriptableObject.CreateInstance<AttackData>();

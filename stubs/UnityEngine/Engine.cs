@@ -57,7 +57,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Ends every object and clears scenes, time, keys, preferences and registrations, as a fresh start of the player.</summary>
+        /// <summary>Ends every object, clears scenes, time, keys and registrations and reads back the saved
+        /// preferences, as a fresh start of the player.</summary>
         public static void Reset()
         {
             foreach (var scene in scenes)
@@ -73,7 +74,7 @@ namespace UnityEngine
             ddolScene = null; buildingScene = null; frameCount = 0; fixedAccumulator = 0f; inFixedStep = false;
             QuitRequested = false;
             Time.Reset();
-            PlayerPrefs.prefs.Clear();
+            PlayerPrefs.Load();
             Screen.Reset();
             Cursor.visible = true; Cursor.lockState = CursorLockMode.None;
             AudioListener.pause = false; AudioListener.volume = 1f;

@@ -2,6 +2,7 @@
 // and the inspector attributes, each kept to what the game's scripts call.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text.Json;
@@ -129,16 +130,40 @@ namespace UnityEngine
         public static CursorLockMode lockState { get; set; }
     }
 
-    /// <summary>Kept in memory for the run of the player.</summary>
+    /// <summary>Kept in memory; Save writes them to a file of their own in the persistentDataPath folder,
+    /// one "key=int:value" or "key=float:value" a line, and a start of the player reads them back.</summary>
     public static class PlayerPrefs
     {
         internal static readonly Dictionary<string, object> prefs = new Dictionary<string, object>();
+        static string FilePath => Path.Combine(Application.persistentDataPath, "playerprefs.txt");
 
         public static int GetInt(string key, int defaultValue) => prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public static void SetInt(string key, int value) => prefs[key] = value;
         public static float GetFloat(string key, float defaultValue) => prefs.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static void SetFloat(string key, float value) => prefs[key] = value;
-        public static void Save() { }
+
+        public static void Save()
+        {
+            var lines = new List<string>();
+            foreach (var pair in prefs) lines.Add(FormattableString.Invariant($"{pair.Key}={(pair.Value is int ? "int" : "float")}:{pair.Value}"));
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllLines(FilePath, lines);
+        }
+
+        /// <summary>Forgets them and reads back those last saved.</summary>
+        internal static void Load()
+        {
+            prefs.Clear();
+            if (!File.Exists(FilePath)) return;
+            foreach (var line in File.ReadAllLines(FilePath))
+            {
+                int eq = line.LastIndexOf('='), colon = line.IndexOf(':', eq + 1);
+                if (eq < 0 || colon < 0) continue;
+                string key = line.Substring(0, eq), type = line.Substring(eq + 1, colon - eq - 1), value = line.Substring(colon + 1);
+                if (type == "int" && int.TryParse(value, CultureInfo.InvariantCulture, out int i)) prefs[key] = i;
+                else if (type == "float" && float.TryParse(value, CultureInfo.InvariantCulture, out float f)) prefs[key] = f;
+            }
+        }
     }
 
     public static class QualitySettings
