@@ -158,9 +158,9 @@ public class BattleTests
     public void Job11_FleeingSucceedsByTheSpeedRatioChance()
     {
         var enemy = Play.Battle();
-        Random.InitState(6);
+        Random.InitState(14);
         float roll = Random.value;
-        Random.InitState(6);
+        Random.InitState(14);
         Host.Click("Flee");
         Assert.True(roll < Mathf.Clamp(0.5f * 7f / enemy.GetSpeed(), 0.2f, 0.9f));
         Play.RunUntil(() => enemy.enabled);

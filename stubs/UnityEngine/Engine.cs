@@ -337,7 +337,7 @@ namespace UnityEngine
         {
             if (!builders.TryGetValue(name, out var build))
             {
-                Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings.");
+                Debug.LogError($"No scene '{name}' was registered, so none is loaded.");
                 return;
             }
             if (mode == LoadSceneMode.Single)

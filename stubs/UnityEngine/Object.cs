@@ -49,7 +49,7 @@ namespace UnityEngine
             if (go == null) return;
             if (go.transform.parent != null)
             {
-                Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+                Debug.LogWarning("DontDestroyOnLoad ignored: the object has a parent, and only a root object can outlive its scene.");
                 return;
             }
             Engine.MoveRoot(go, Engine.DontDestroyScene);
@@ -275,7 +275,7 @@ namespace UnityEngine
         {
             if (!go.IsLive)
             {
-                Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!");
+                Debug.LogError($"StartCoroutine ignored: '{name}' is not active.");
                 return null;
             }
             return Engine.StartCoroutine(this, routine);

@@ -55,7 +55,7 @@ namespace UnityEngine
             {
                 case "Horizontal": return Axis(KeyCode.D, KeyCode.RightArrow, KeyCode.A, KeyCode.LeftArrow);
                 case "Vertical": return Axis(KeyCode.W, KeyCode.UpArrow, KeyCode.S, KeyCode.DownArrow);
-                default: throw new ArgumentException($"Input Axis {axisName} is not setup.");
+                default: throw new ArgumentException($"No axis '{axisName}': only Horizontal and Vertical are known.");
             }
         }
 
