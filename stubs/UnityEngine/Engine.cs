@@ -24,6 +24,9 @@ namespace UnityEngine
         public static float FrameTime = 1f / 60f;
         /// <summary>Set by Application.Quit.</summary>
         public static bool QuitRequested { get; internal set; }
+        /// <summary>The folder PlayerPrefs are saved in: the user's folder for the company and product, beside
+        /// where Unity keeps them. Tests point it at a folder of their own.</summary>
+        public static string PrefsFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "unity3d", "DefaultCompany", "Game");
 
         internal static readonly List<Behaviour> behaviours = new List<Behaviour>();
         internal static readonly List<Collider> colliders = new List<Collider>();

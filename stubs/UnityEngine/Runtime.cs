@@ -76,7 +76,7 @@ namespace UnityEngine
         /// <summary>The stand-in's own setter lets tests point it at a folder of their own.</summary>
         public static string persistentDataPath
         {
-            get => dataPath ??= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "unity3d", "DefaultCompany", "Game");
+            get => dataPath ??= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "unity3d", "DefaultCompany", "Game");
             set => dataPath = value;
         }
     }
@@ -130,12 +130,12 @@ namespace UnityEngine
         public static CursorLockMode lockState { get; set; }
     }
 
-    /// <summary>Kept in memory; Save writes them to a file of their own in the persistentDataPath folder,
-    /// one "key=int:value" or "key=float:value" a line, and a start of the player reads them back.</summary>
+    /// <summary>Kept in memory; Save writes them to a file of their own in Engine.PrefsFolder, one
+    /// "key=int:value" or "key=float:value" a line, and a start of the player reads them back.</summary>
     public static class PlayerPrefs
     {
         internal static readonly Dictionary<string, object> prefs = new Dictionary<string, object>();
-        static string FilePath => Path.Combine(Application.persistentDataPath, "playerprefs.txt");
+        static string FilePath => Path.Combine(Engine.PrefsFolder, "playerprefs.txt");
 
         public static int GetInt(string key, int defaultValue) => prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public static void SetInt(string key, int value) => prefs[key] = value;
@@ -146,7 +146,7 @@ namespace UnityEngine
         {
             var lines = new List<string>();
             foreach (var pair in prefs) lines.Add(FormattableString.Invariant($"{pair.Key}={(pair.Value is int ? "int" : "float")}:{pair.Value}"));
-            Directory.CreateDirectory(Application.persistentDataPath);
+            Directory.CreateDirectory(Engine.PrefsFolder);
             File.WriteAllLines(FilePath, lines);
         }
 
