@@ -79,7 +79,7 @@ public class HudTests
     [Fact]
     public void EmissionLightsSkipDarkPixelsOnlyWhenAsked()
     {
-        Play.Reset();
+        Engine.Reset();
         float Red(bool skip)
         {
             var map = new Texture2D(2, 1);

@@ -75,7 +75,7 @@ public class MovementTests
     [Fact]
     public void Job08_EachCameraScriptFollowsItsTarget()
     {
-        Play.Reset();
+        Engine.Reset();
         var target = new GameObject("Target").transform;
         target.position = new Vector3(10f, 0f, 10f);
         target.tag = "Player";
@@ -95,7 +95,7 @@ public class MovementTests
     [Fact]
     public void Job08_PlayerMinigameMovesByTheAxesUnlessAMinigameIsOpen()
     {
-        Play.Reset();
+        Engine.Reset();
         var walker = new GameObject("Walker").AddComponent<PlayerMinigame>().transform;
         Engine.Frame();
         Engine.SetKey(KeyCode.D, true);

@@ -43,7 +43,7 @@ public class ProgressTests
     [Fact]
     public void Job14_TheStandAloneCharacterFollowsTheSameRules()
     {
-        Play.Reset();
+        Engine.Reset();
         var go = new GameObject("Character");
         go.SetActive(false);
         var character = go.AddComponent<Character>();
@@ -76,7 +76,7 @@ public class ProgressTests
     [Fact]
     public void Job15_TheLoadoutLearnsReplacesAndForgetsWithinItsSlots()
     {
-        Play.Reset();
+        Engine.Reset();
         var stats = ScriptableObject.CreateInstance<CharacterStats>();
         var attacks = new AttackData[5];
         for (int i = 0; i < attacks.Length; i++) attacks[i] = ScriptableObject.CreateInstance<AttackData>();

@@ -134,7 +134,7 @@ namespace UnityEngine
     /// "key=int:value" or "key=float:value" a line, and a start of the player reads them back.</summary>
     public static class PlayerPrefs
     {
-        internal static readonly Dictionary<string, object> prefs = new Dictionary<string, object>();
+        static readonly Dictionary<string, object> prefs = new Dictionary<string, object>();
         static string FilePath => Path.Combine(Engine.PrefsFolder, "playerprefs.txt");
 
         public static int GetInt(string key, int defaultValue) => prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
