@@ -19,7 +19,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, (Vector3 position, Quaternion rotation)? at) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source == null) throw new ArgumentException("The Object you want to instantiate is null or not a GameObject or Component.");
+            if (source == null) throw new ArgumentException("Only a GameObject or a Component can be copied, and this original is neither.");
 
             var map = new Dictionary<Object, Object>();
             busy++;

@@ -41,22 +41,19 @@ namespace UnityEngine
     [Serializable]
     public struct Bounds
     {
-        private Vector3 m_Center;
-        private Vector3 m_Extents;
+        public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
 
-        public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
-
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
+        public Vector3 center { get; set; }
+        public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
         /// <summary>Half the size.</summary>
-        public Vector3 extents { get => m_Extents; set => m_Extents = value; }
-        public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
-        public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }
+        public Vector3 extents { get; set; }
+        public Vector3 min { get => center - extents; set => SetMinMax(value, max); }
+        public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
 
         public void SetMinMax(Vector3 min, Vector3 max)
         {
-            m_Extents = (max - min) * 0.5f;
-            m_Center = min + m_Extents;
+            extents = (max - min) * 0.5f;
+            center = min + extents;
         }
 
         /// <summary>Grows the bounds to include the point.</summary>
@@ -74,8 +71,5 @@ namespace UnityEngine
             Vector3 lo = min, hi = max;
             return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
         }
-
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture,
-            "Center: {0}, Extents: {1}", m_Center, m_Extents);
     }
 }

@@ -120,7 +120,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
+                if (GetComponent(req.requiredComponent) == null) AddComponent(req.requiredComponent);
             if (type == typeof(RectTransform) || type == typeof(Transform))
             {
                 if (type == typeof(RectTransform) && !(transformComponent is RectTransform)) transformComponent.BecomeRect();

@@ -252,7 +252,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0;
-        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public Type requiredComponent { get; }
+        public RequireComponent(Type requiredComponent) { this.requiredComponent = requiredComponent; }
     }
 }

@@ -93,8 +93,8 @@ namespace UnityEngine
 
         public float this[int index]
         {
-            get => index switch { 0 => x, 1 => y, 2 => z, _ => throw new IndexOutOfRangeException("Invalid Vector3 index!") };
-            set { switch (index) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; default: throw new IndexOutOfRangeException("Invalid Vector3 index!"); } }
+            get => index switch { 0 => x, 1 => y, 2 => z, _ => throw new IndexOutOfRangeException("A Vector3 has the components 0 to 2 only.") };
+            set { switch (index) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; default: throw new IndexOutOfRangeException("A Vector3 has the components 0 to 2 only."); } }
         }
 
         public float sqrMagnitude => x * x + y * y + z * z;
