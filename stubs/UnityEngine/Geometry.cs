@@ -1,6 +1,5 @@
 // Stand-in for Unity: Rect and Bounds, written plainly for the game's scripts to run outside the engine.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -29,13 +28,8 @@ namespace UnityEngine
             set { x = value.x - width / 2f; y = value.y - height / 2f; }
         }
 
-        /// <summary>Inclusive of the min edges, exclusive of the max edges.</summary>
-
         /// <summary>True only when the open areas overlap (touching edges do not count).</summary>
         public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture,
-            "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
     }
 
     [Serializable]
