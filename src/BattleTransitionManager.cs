@@ -272,8 +272,9 @@ public class BattleTransitionManager : MonoBehaviour
         // Captured before the fields are reset further down, so the level advance still knows this
         // was a boss fight.
         bool wasBossFight = destroyEnemyOnExit;
+        // Uses real time, so a fight that ends while the time scale is zero still unloads.
         if (useFadeTransition)
-            yield return new WaitForSeconds(transitionDelay);
+            yield return new WaitForSecondsRealtime(transitionDelay);
 
         yield return SceneManager.UnloadSceneAsync(combatSceneName);
 
@@ -341,10 +342,9 @@ public class BattleTransitionManager : MonoBehaviour
     // Handle player fleeing
     public void FleeBattle()
     {
-        // Unlike EndBattle, this does not set isTransitioning, so a second call before the unload
-        // would start another transition.
         if (isTransitioning) return;
         
+        isTransitioning = true;
         playerWonLastBattle = false;
         StartCoroutine(TransitionToOverworld());
     }

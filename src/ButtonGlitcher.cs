@@ -80,9 +80,10 @@ public class ButtonGlitcher : MonoBehaviour, IPointerEnterHandler, IPointerExitH
             innerGO.transform.SetParent(wrapGO.transform, false);
             var innerRT = (RectTransform)innerGO.transform;
             innerRT.pivot = innerRT.anchorMin = innerRT.anchorMax = new Vector2(0.5f,0.5f);
-            // The inner copy keeps the full button size, so the mask shows just the matching slice
-            // of the image.
+            // The inner copy keeps the full button size and sits on the button's centre, so the mask
+            // shows just the matching slice of the image.
             innerRT.sizeDelta = size;
+            innerRT.anchoredPosition = new Vector2(0f, -wrapRT.anchoredPosition.y);
 
             var raw = innerGO.GetComponent<RawImage>();
             raw.texture   = src.texture;
@@ -120,7 +121,7 @@ public class ButtonGlitcher : MonoBehaviour, IPointerEnterHandler, IPointerExitH
         {
             for (int i = 0; i < stripes; i++)
             {
-                stripRT[i].anchoredPosition = Vector2.zero;
+                stripRT[i].anchoredPosition = new Vector2(0f, stripRT[i].anchoredPosition.y);
                 stripCG[i].alpha = 0f;
             }
             return;
@@ -133,7 +134,7 @@ public class ButtonGlitcher : MonoBehaviour, IPointerEnterHandler, IPointerExitH
             // show.
             bool on = Random.value < activeStripePercent;
             float xOff = on ? Mathf.Sin(t + i) * maxStripOffsetX : 0f;
-            stripRT[i].anchoredPosition = new Vector2(xOff, 0f);
+            stripRT[i].anchoredPosition = new Vector2(xOff, stripRT[i].anchoredPosition.y);
             stripCG[i].alpha = on ? stripeAlpha : 0f;
         }
     }

@@ -83,6 +83,8 @@ public class StripGlitch : MonoBehaviour
 
             Center(innerRT);
             innerRT.sizeDelta = sz;
+            // Sits on the logo's centre, so the stripe shows its own slice of the image.
+            innerRT.anchoredPosition = new Vector2(0f, -wrapRT.anchoredPosition.y);
 
             var raw = innerGO.GetComponent<RawImage>();
             raw.texture       = src.texture;
@@ -127,7 +129,7 @@ public class StripGlitch : MonoBehaviour
             bool show = glitching && Random.value < activeStripePercent;
 
             float x = show ? Mathf.Sin(Time.time * 50f + i) * maxStripOffsetX * k : 0f;
-            sRT[i].anchoredPosition = new Vector2(x, 0f);
+            sRT[i].anchoredPosition = new Vector2(x, sRT[i].anchoredPosition.y);
             sImg[i].enabled         = show;
         }
 

@@ -23,6 +23,7 @@ public class BattleTests
         Assert.Same(enemy, BattleTransitionManager.Instance.CurrentEnemy);
         Play.RunUntil(() => Play.ActiveScene == "CombatScene");
 
+        Time.timeScale = 0f;
         BattleTransitionManager.Instance.EndBattle(false);
         Play.RunUntil(() => enemy.enabled);
         var beside = new Vector3(1.5f, 2f, 1.5f);
@@ -171,7 +172,11 @@ public class BattleTests
         Random.InitState(14);
         Host.Click("Flee");
         Assert.True(roll < Mathf.Clamp(0.5f * 7f / enemy.GetSpeed(), 0.2f, 0.9f));
-        Play.RunUntil(() => enemy.enabled);
-        Assert.Equal("upgrades", Play.ActiveScene);
+        Play.RunUntil(() => Play.State == BattleState.Fled);
+        BattleTransitionManager.Instance.EndBattle(true);
+        Play.RunUntil(() => Play.ActiveScene == "upgrades");
+        Engine.Run(0.1f);
+        Assert.True(enemy != null && enemy.enabled);
+        Assert.Equal(0, Player.Instance.GetExpComponent().GetCurrentExp());
     }
 }

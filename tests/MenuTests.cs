@@ -136,6 +136,7 @@ public class MenuTests
         var stripes = Play.Find("NewGame").GetComponentsInChildren<CanvasGroup>();
         Engine.Run(0.2f);
         Assert.Contains(stripes, s => s.alpha > 0f);
+        Assert.All(stripes, s => Assert.Equal(0f, ((RectTransform)s.transform).anchoredPosition.y + ((RectTransform)s.transform.parent).anchoredPosition.y, 3));
         Host.Hover("Continue");
         Assert.All(stripes, s => Assert.Equal(0f, s.alpha));
     }
