@@ -200,7 +200,7 @@ public class Enemy : MonoBehaviour
         if (Time.time >= nextWanderPickTime ||
             Vector3.Distance(transform.position, wanderTarget) <= wanderStopDistance)
         {
-            PickNewWanderTarget();
+            PickNewWanderTarget(force: true);
         }
 
         // Move toward wanderTarget if we aren't there yet
@@ -230,8 +230,7 @@ public class Enemy : MonoBehaviour
 
     private void PickNewWanderTarget(bool force = false)
     {
-        // Unless forced, this skips repicks before the interval ends, even when the enemy is
-        // already close to the target.
+        // Unless forced, this skips repicks before the interval ends.
         if (!force && Time.time < nextWanderPickTime) return;
 
         // Try a few points to find one that lands on the ground inside the home radius

@@ -88,12 +88,12 @@ public class PipeMinigameController : MonoBehaviour
             {
                 MinigameManager.Instance.ClosePipeMinigame();
             });
+        }
 
-            if (startFlowButton != null)
-            {
-                startFlowButton.onClick.RemoveAllListeners();
-                startFlowButton.onClick.AddListener(StartFlowEarly);
-            }
+        if (startFlowButton != null)
+        {
+            startFlowButton.onClick.RemoveAllListeners();
+            startFlowButton.onClick.AddListener(StartFlowEarly);
         }
     }
 
@@ -313,7 +313,7 @@ public class PipeMinigameController : MonoBehaviour
 
             // The first cell counts as entered from the left, matching the start arrow and the
             // left-opening check in FlowAlongPath.
-            Vector2Int prevDir = (i == 0) ? Vector2Int.left : (path[i] - path[i - 1]);
+            Vector2Int prevDir = (i == 0) ? Vector2Int.left : (path[i - 1] - path[i]);
             Vector2Int nextDir = (i == path.Count - 1) ? Vector2Int.right : (path[i + 1] - path[i]);
 
             // Path steps are single cells, so this clamp leaves them unchanged in practice.

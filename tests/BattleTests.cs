@@ -13,6 +13,10 @@ public class BattleTests
         Engine.Run(3f);
         Assert.NotEqual(home, enemy.transform.position);
         Assert.InRange(Vector3.Distance(home, enemy.transform.position), 0.01f, 5.5f);
+        Play.Put(enemy, "nextWanderPickTime", Time.time + 10f);
+        enemy.transform.position = Play.Get<Vector3>(enemy, "wanderTarget");
+        Engine.Frame();
+        Assert.True(Play.Get<float>(enemy, "nextWanderPickTime") < Time.time + 5f);
 
         var player = Player.Instance.transform;
         enemy.transform.position = player.position + new Vector3(4.5f, 2f, 0f);
