@@ -446,12 +446,13 @@ public class BattleUI : MonoBehaviour
     // Coroutine version for waiting
     public IEnumerator ShowDialogCoroutine(string message)
     {
-        // Stops a message ShowDialog is still typing, as ShowDialog does.
+        // Stops a message still typing and tracks this one, as ShowDialog does.
         if (currentTextCoroutine != null)
             StopCoroutine(currentTextCoroutine);
 
         dialogPanel.SetActive(true);
-        yield return TypeText(message);
+        currentTextCoroutine = StartCoroutine(TypeText(message));
+        yield return currentTextCoroutine;
     }
 
     // Void version for fire-and-forget
@@ -488,8 +489,6 @@ public class BattleUI : MonoBehaviour
             dialogText.text += c;
             yield return new WaitForSeconds(textSpeed);
         }
-        // This clears the handle on every finish, including runs started through
-        // ShowDialogCoroutine, which are never stored in it.
         currentTextCoroutine = null;
     }
 

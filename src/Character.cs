@@ -87,7 +87,6 @@ public class Character : MonoBehaviour
     public void GainExp(int amount)
     {
         currentExp += amount;
-        OnExpGained?.Invoke(currentExp, GetExpRequiredForNextLevel());
 
         // A loop so one large gain can grant several levels; the requirement is recomputed after
         // each level.
@@ -95,6 +94,7 @@ public class Character : MonoBehaviour
         {
             LevelUp();
         }
+        OnExpGained?.Invoke(currentExp, GetExpRequiredForNextLevel());
     }
 
     private void LevelUp()

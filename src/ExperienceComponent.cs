@@ -27,13 +27,13 @@ public class ExperienceComponent : MonoBehaviour
     public void GainExp(int amount)
     {
         currentExp += amount;
-        OnExpGained?.Invoke(currentExp, GetExpRequiredForNextLevel());
 
         // Loops to allow several levels from one gain; a requirement of 0 or below never ends it.
         while (currentExp >= GetExpRequiredForNextLevel())
         {
             LevelUp();
         }
+        OnExpGained?.Invoke(currentExp, GetExpRequiredForNextLevel());
     }
 
     private void LevelUp()

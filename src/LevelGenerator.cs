@@ -856,6 +856,8 @@ public class LevelGenerator : MonoBehaviour
             if (en.prefabIndex < 0 || en.prefabIndex >= enemyPrefabs.Count) continue;
 
             var go = Instantiate(enemyPrefabs[en.prefabIndex], en.position, en.rotation, root);
+            var hp = go.GetComponent<HealthComponent>();
+            if (hp != null) hp.SetCurrentHealth(en.hp);
             var se = go.AddComponent<SaveEntity>();
             se.id = en.id;
             se.prefabIndex = en.prefabIndex;
@@ -2328,6 +2330,7 @@ public class LevelGenerator : MonoBehaviour
         // Each group mesh becomes one submesh, in the same order as matArray, so each material
         // lines up with its own submesh.
         finalMesh.CombineMeshes(subInstances.ToArray(), mergeSubMeshes: false, useMatrices: false);
+        foreach (var m in combinedMeshes) Destroy(m);
 
         var filter = parent.AddComponent<MeshFilter>();
         filter.sharedMesh = finalMesh;

@@ -101,6 +101,9 @@ public class SettingsController : MonoBehaviour
         vol = Mathf.Clamp01(vol);
         if (volumeSlider != null)
             volumeSlider.value = vol;
+
+        // No control here shows the quality level, so the saved one is applied directly.
+        QualitySettings.SetQualityLevel(PlayerPrefs.GetInt(PREF_QUALITY, QualitySettings.GetQualityLevel()));
     }
 
     private void ApplyFromUI()
