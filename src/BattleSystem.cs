@@ -341,7 +341,7 @@ public class BattleSystem : MonoBehaviour
         battleUI.SetButtonsInteractable(false);
         
         // Calculate flee chance based on speed
-        float playerSpeedRatio = (float)Player.Instance.GetCombatStats().GetSpeed() / (float)currentEnemy.GetSpeed();
+        float playerSpeedRatio = (float)Player.Instance.GetCombatStats().GetSpeed() / currentEnemy.GetSpeed();
         float finalFleeChance = fleeChance * playerSpeedRatio;
         
         // The result always stays between 20% and 90%, so a fast player can still fail and a slow

@@ -223,7 +223,7 @@ public class LevelGenerator : MonoBehaviour
         // Zero means "pick a fresh seed". A saved seed is reused as is, so a tick count of exactly
         // 0 would also be treated as unset.
         if (levelSeed == 0)
-            levelSeed = (int)System.Environment.TickCount;
+            levelSeed = System.Environment.TickCount;
         // Reseeding Unity's global Random makes every Random call below reproducible for this
         // seed, provided the call order does not change.
         Random.InitState(levelSeed);
