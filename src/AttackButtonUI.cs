@@ -52,7 +52,7 @@ public class AttackButtonUI : MonoBehaviour
     /// Rebinds this button to an attack; it is greyed out when currentStamina is below the attack's
     /// cost.
     /// </summary>
-    public void Setup(AttackData attack, int currentStamina, int playerAttackStrenght, Action<AttackData> callback)
+    public void Setup(AttackData attack, int currentStamina, int playerAttackStrength, Action<AttackData> callback)
     {
         if (!isInitialized)
         {
@@ -94,7 +94,7 @@ public class AttackButtonUI : MonoBehaviour
         {
             // Shows the attack stat and multiplier unmultiplied, for example 12 and 1.5 give
             // "Damage 12x1.5".
-            damageText.text = $"Damage {playerAttackStrenght}x{attack.damageMultiplier:F1}";
+            damageText.text = $"Damage {playerAttackStrength}x{attack.damageMultiplier:F1}";
         }
         else
         {

@@ -669,9 +669,9 @@ public class BattleSystem : MonoBehaviour
         currentState = BattleState.Defeat;
         battleUI.HideAllMenus();
         
-        CombatStatsComponent player = Player.Instance.GetCombatStats();
+        CombatStatsComponent playerCombat = Player.Instance.GetCombatStats();
         
-        battleUI.ShowDialog($"{player.GetName()} Died!");
+        battleUI.ShowDialog($"{playerCombat.GetName()} Died!");
         
         yield return new WaitForSeconds(2f);
         

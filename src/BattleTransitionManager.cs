@@ -235,22 +235,22 @@ public class BattleTransitionManager : MonoBehaviour
         vp.loopPointReached += onFinished;
 
         vp.Prepare();
-        float prepTimeout = 0f;
+        float prepElapsed = 0f;
         // Waits at most 5 seconds of real time for preparation, then plays anyway.
-        while (!vp.isPrepared && prepTimeout < 5f)
+        while (!vp.isPrepared && prepElapsed < 5f)
         {
-            prepTimeout += Time.unscaledDeltaTime;
+            prepElapsed += Time.unscaledDeltaTime;
             yield return null;
         }
         
         vp.Play();
 
-        float timeout = 0f;
+        float elapsed = 0f;
         // The safety timeout caps the wait, so a looping or broken video cannot block the battle
         // forever.
-        while (!finished && timeout < introSafetyTimeout)
+        while (!finished && elapsed < introSafetyTimeout)
         {
-            timeout += Time.unscaledDeltaTime;
+            elapsed += Time.unscaledDeltaTime;
             yield return null;
         }
 

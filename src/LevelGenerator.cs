@@ -811,19 +811,19 @@ public class LevelGenerator : MonoBehaviour
 
             if (doorInteractiblePrefab != null)
             {
-                var Interac = Instantiate(doorInteractiblePrefab, door.transform);
-                Interac.transform.localPosition = Vector3.zero;
+                var marker = Instantiate(doorInteractiblePrefab, door.transform);
+                marker.transform.localPosition = Vector3.zero;
 
-                var Interac_prefab = Interac.GetComponent<Interactable>();
+                var link = marker.GetComponent<Interactable>();
 
                 Vector3 facing = d.rotation * Vector3.right;
                 int cellX = Mathf.RoundToInt(d.position.x / tileSizeX - facing.x / 2f);
                 int cellY = Mathf.RoundToInt(d.position.z / tileSizeZ - facing.z / 2f);
 
-                if (Interac_prefab != null)
+                if (link != null)
                 {
-                    Interac_prefab.SetMinigameType(PickMinigameTypeFromSeed(cellX, cellY));
-                    Interac_prefab.LinkedDoor = dc;
+                    link.SetMinigameType(PickMinigameTypeFromSeed(cellX, cellY));
+                    link.LinkedDoor = dc;
                 }
             }
         }
@@ -1101,13 +1101,13 @@ public class LevelGenerator : MonoBehaviour
         if (floorPrefabsClassic == null || floorPrefabsClassic.Count == 0)
             return 0;
 
-        int r = GetRoomIndexAt(x, y);
-        if (r < 0) return 0;
+        int roomIndex = GetRoomIndexAt(x, y);
+        if (roomIndex < 0) return 0;
 
-        if (bossRoomIndex >= 0 && r == bossRoomIndex)
+        if (bossRoomIndex >= 0 && roomIndex == bossRoomIndex)
             return floorPrefabsClassic.Count - 1;
 
-        if (roomClassicFloorIdx.TryGetValue(r, out int idx))
+        if (roomClassicFloorIdx.TryGetValue(roomIndex, out int idx))
             return idx;
 
         int n = floorPrefabsClassic.Count;
@@ -1115,17 +1115,17 @@ public class LevelGenerator : MonoBehaviour
         int pick;
         if (n <= 2)
         {
-            pick = Mathf.Clamp(r, 0, n - 1);
+            pick = Mathf.Clamp(roomIndex, 0, n - 1);
         }
         else
         {
-            uint h = HashU(levelSeed, r, 0, 3100);
+            uint h = HashU(levelSeed, roomIndex, 0, 3100);
             // The modulo is taken over n-2 values so that index 0 and the last index are never
             // drawn. For example, with n = 5 the pick is 1, 2 or 3.
             pick = 1 + (int)(h % (uint)(n - 2));
         }
 
-        roomClassicFloorIdx[r] = pick;
+        roomClassicFloorIdx[roomIndex] = pick;
         return pick;
     }
 
@@ -1431,9 +1431,9 @@ public class LevelGenerator : MonoBehaviour
     /// </summary>
     ulong EdgeKey(int a, int b)
     {
-        int x = Mathf.Min(a, b);
-        int y = Mathf.Max(a, b);
-        return ((ulong)(uint)x << 32) | (uint)y;
+        int lo = Mathf.Min(a, b);
+        int hi = Mathf.Max(a, b);
+        return ((ulong)(uint)lo << 32) | (uint)hi;
     }
 
     bool HasEdge(int a, int b) => roomEdges.Contains(EdgeKey(a, b));
@@ -2296,7 +2296,7 @@ public class LevelGenerator : MonoBehaviour
 
         var combinedMeshes = new List<Mesh>();
         var subInstances = new List<CombineInstance>();
-        var matArray = new List<Material>();
+        var materials = new List<Material>();
 
         foreach (var kv in groups)
         {
@@ -2308,7 +2308,7 @@ public class LevelGenerator : MonoBehaviour
             m.CombineMeshes(instances.ToArray(), true, true);
 
             combinedMeshes.Add(m);
-            matArray.Add(mat);
+            materials.Add(mat);
 
             subInstances.Add(new CombineInstance
             {
@@ -2319,35 +2319,35 @@ public class LevelGenerator : MonoBehaviour
         }
 
 
-        var parent = new GameObject(combinedName);
-        parent.transform.SetParent(root, false);
-        parent.transform.localPosition = Vector3.zero;
-        parent.transform.localRotation = Quaternion.identity;
-        parent.transform.localScale = Vector3.one;
-        parent.layer = sourceObjects[0].layer;
+        var combinedObject = new GameObject(combinedName);
+        combinedObject.transform.SetParent(root, false);
+        combinedObject.transform.localPosition = Vector3.zero;
+        combinedObject.transform.localRotation = Quaternion.identity;
+        combinedObject.transform.localScale = Vector3.one;
+        combinedObject.layer = sourceObjects[0].layer;
 
         var finalMesh = new Mesh { indexFormat = UnityEngine.Rendering.IndexFormat.UInt32 };
-        // Each group mesh becomes one submesh, in the same order as matArray, so each material
+        // Each group mesh becomes one submesh, in the same order as materials, so each material
         // lines up with its own submesh.
         finalMesh.CombineMeshes(subInstances.ToArray(), mergeSubMeshes: false, useMatrices: false);
         foreach (var m in combinedMeshes) Destroy(m);
 
-        var filter = parent.AddComponent<MeshFilter>();
+        var filter = combinedObject.AddComponent<MeshFilter>();
         filter.sharedMesh = finalMesh;
 
-        var renderer = parent.AddComponent<MeshRenderer>();
-        renderer.sharedMaterials = matArray.ToArray();
+        var renderer = combinedObject.AddComponent<MeshRenderer>();
+        renderer.sharedMaterials = materials.ToArray();
 
         if (addCollider)
         {
-            var col = parent.AddComponent<MeshCollider>();
+            var col = combinedObject.AddComponent<MeshCollider>();
             col.sharedMesh = finalMesh;
             col.convex = false;
         }
 
         CleanupSources(sourceObjects, keepOriginalColliders);
 
-        return parent;
+        return combinedObject;
     }
 
     void CleanupSources(List<GameObject> sources, bool keepCols)
@@ -2519,10 +2519,10 @@ public class LevelGenerator : MonoBehaviour
                 continue;
 
             int idx = Random.Range(0, enemyPrefabs.Count);
-            var enemy = enemyPrefabs[idx];
-            if (enemy == null) continue;
+            var enemyPrefab = enemyPrefabs[idx];
+            if (enemyPrefab == null) continue;
 
-            var go = Instantiate(enemy, p, Quaternion.identity, root);
+            var go = Instantiate(enemyPrefab, p, Quaternion.identity, root);
 
             var se = go.AddComponent<SaveEntity>();
             se.id = nextEntityId++;

@@ -154,9 +154,9 @@ public class MinimapPanelFogController : MonoBehaviour
         tex.filterMode = FilterMode.Point;
         tex.wrapMode = TextureWrapMode.Clamp;
 
-        var black = new Color32[w * h];
-        for (int i = 0; i < black.Length; i++) black[i] = unseenColor;
-        tex.SetPixels32(black);
+        var unseenPixels = new Color32[w * h];
+        for (int i = 0; i < unseenPixels.Length; i++) unseenPixels[i] = unseenColor;
+        tex.SetPixels32(unseenPixels);
         tex.Apply(false);
 
         if (minimapRaw != null)

@@ -478,12 +478,12 @@ public class PipeMinigameController : MonoBehaviour
                 break;
             }
 
-            foreach (var np in GetConnectedNeighbors(pos))
+            foreach (var neighbor in GetConnectedNeighbors(pos))
             {
-                if (!visited.Contains(np))
+                if (!visited.Contains(neighbor))
                 {
-                    visited.Add(np);
-                    q.Enqueue(np);
+                    visited.Add(neighbor);
+                    q.Enqueue(neighbor);
                 }
             }
 
@@ -608,7 +608,7 @@ public class PipeMinigameController : MonoBehaviour
 
         // Turns the world direction back into the sprite's unrotated frame. For example, a corner
         // at rotation 1 checking side 3 reads baseDirs[2], which is open.
-        int rotated = (dir - tile.CurrentRotation + 4) % 4;
-        return baseDirs[rotated];
+        int localDir = (dir - tile.CurrentRotation + 4) % 4;
+        return baseDirs[localDir];
     }
 }

@@ -100,8 +100,8 @@ public class PlayerMovement : MonoBehaviour
             Quaternion targetRot = Quaternion.LookRotation(moveDir);
             // The value is in degrees, as Quaternion.RotateTowards expects. At 720 and 0.02 it
             // turns 14.4 degrees per step.
-            float maxRadians = rotationSpeedDeg * Time.fixedDeltaTime;
-            Quaternion newRot = Quaternion.RotateTowards(rb.rotation, targetRot, maxRadians);
+            float maxDegrees = rotationSpeedDeg * Time.fixedDeltaTime;
+            Quaternion newRot = Quaternion.RotateTowards(rb.rotation, targetRot, maxDegrees);
             rb.MoveRotation(newRot);
         }
 

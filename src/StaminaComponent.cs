@@ -7,7 +7,7 @@ public class StaminaComponent : MonoBehaviour
     private int currentLevel = 1;
     private int currentStamina;
     private int maxStamina;
-    private int curentDodgeRegenAmount;
+    private int currentDodgeRegenAmount;
     
     public event Action<int, int> OnStaminaChanged;
 
@@ -28,7 +28,7 @@ public class StaminaComponent : MonoBehaviour
         OnStaminaChanged?.Invoke(currentStamina, GetMaxStamina());
         // The regen amount is set after the event fires, so listeners see the old value during the
         // event.
-        curentDodgeRegenAmount = stats.staminaDefendRegenAmount;
+        currentDodgeRegenAmount = stats.staminaDefendRegenAmount;
     }
 
     /// <summary>
@@ -37,18 +37,18 @@ public class StaminaComponent : MonoBehaviour
     /// </summary>
     public void SetDodgeRegen(int amount)
     {
-        curentDodgeRegenAmount += amount;
+        currentDodgeRegenAmount += amount;
     }
 
     public int GetDodgeRegenAmount()
     {
-        return curentDodgeRegenAmount;
+        return currentDodgeRegenAmount;
     }
 
     public void ClearDodgeRegen()
     {
         // Throws if Initialize never received stats.
-        curentDodgeRegenAmount = stats.staminaDefendRegenAmount;
+        currentDodgeRegenAmount = stats.staminaDefendRegenAmount;
     }
 
     public void UseStamina(int amount)

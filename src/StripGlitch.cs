@@ -16,8 +16,8 @@ public class StripGlitch : MonoBehaviour
 
     RectTransform root;
     RawImage      src;
-    RectTransform[] sRT;
-    RawImage        [] sImg;
+    RectTransform[] stripRT;
+    RawImage        [] stripImg;
     Vector2 origPos;
     float burstTime, burstLen, cooldown;
 
@@ -54,8 +54,8 @@ public class StripGlitch : MonoBehaviour
                 Destroy(ch.gameObject);
         }
 
-        sRT  = new RectTransform[stripes];
-        sImg = new RawImage    [stripes];
+        stripRT  = new RectTransform[stripes];
+        stripImg = new RawImage    [stripes];
 
         Vector2 sz   = root.rect.size;
         float stripH = sz.y / stripes;
@@ -94,8 +94,8 @@ public class StripGlitch : MonoBehaviour
             // RawImage.
             raw.color         = new Color(1,1,1,stripeAlpha);
 
-            sRT [i] = innerRT;
-            sImg[i] = raw;
+            stripRT [i] = innerRT;
+            stripImg[i] = raw;
         }
     }
 
@@ -129,8 +129,8 @@ public class StripGlitch : MonoBehaviour
             bool show = glitching && Random.value < activeStripePercent;
 
             float x = show ? Mathf.Sin(Time.time * 50f + i) * maxStripOffsetX * k : 0f;
-            sRT[i].anchoredPosition = new Vector2(x, sRT[i].anchoredPosition.y);
-            sImg[i].enabled         = show;
+            stripRT[i].anchoredPosition = new Vector2(x, stripRT[i].anchoredPosition.y);
+            stripImg[i].enabled         = show;
         }
 
 
