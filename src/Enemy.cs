@@ -206,7 +206,7 @@ public class Enemy : MonoBehaviour
         // Move toward wanderTarget if we aren't there yet
         Vector3 toTarget = wanderTarget - transform.position;
         // Drop height so uneven ground does not tilt the movement.
-        toTarget.y = 0f; // keep movement planar (recommended for this project style)
+        toTarget.y = 0f; // keep movement planar
 
         if (toTarget.sqrMagnitude < 0.0001f)
         {
@@ -215,7 +215,7 @@ public class Enemy : MonoBehaviour
 
         Vector3 dir = toTarget.normalized;
 
-        // Optional but useful: avoid snagging direction into obstacles briefly
+        // Avoid snagging direction into obstacles briefly
         if (Physics.Raycast(transform.position + Vector3.up * 0.5f, dir, 0.8f, ~0, QueryTriggerInteraction.Ignore))
         {
             // if blocked, pick a new target quickly
@@ -379,7 +379,7 @@ public class Enemy : MonoBehaviour
     public int GetGoldReward() => statsManager.Combat?.GetGoldReward() ?? 0;
     public bool IsAlive() => statsManager.Health?.IsAlive() ?? false;
 
-    // Add a method to get the stats manager if needed elsewhere
+    // The stats manager, for other scripts that need it
     public CharacterStatsManager GetStatsManager() => statsManager;
 
     // Debug detection radius in editor

@@ -510,7 +510,6 @@ public class LevelGenerator : MonoBehaviour
 
     DoorSave CaptureDoor(SaveEntity e)
     {
-        var door = e.GetComponent<DoorController>();
         bool isOpen = false;
         bool isLocked = false;
 
@@ -1373,15 +1372,12 @@ public class LevelGenerator : MonoBehaviour
         if (spawnPoint != null)
         {
             wPos = spawnPoint.position;
-            Quaternion wRot = spawnPoint.rotation;
             wPos += stairsT.TransformVector(bossPortalLocalOffset);
         }
         else
         {
             Bounds b = GetWorldBounds(stairsGO);
             wPos = new Vector3(b.center.x, b.max.y, b.center.z);
-
-            Quaternion wRot = Quaternion.identity;
 
             wPos += new Vector3(bossPortalLocalOffset.x, 0f, bossPortalLocalOffset.z);
         }

@@ -65,7 +65,6 @@ public class PlayerAttackManager : MonoBehaviour
             return false;
         }
         
-        var oldAttack = equippedAttacks[slotIndex];
         equippedAttacks[slotIndex] = newAttack;
         OnAttacksChanged?.Invoke();
         return true;
@@ -75,7 +74,6 @@ public class PlayerAttackManager : MonoBehaviour
     {
         if (slotIndex >= 0 && slotIndex < equippedAttacks.Count)
         {
-            var attack = equippedAttacks[slotIndex];
             equippedAttacks.RemoveAt(slotIndex);
             OnAttacksChanged?.Invoke();
         }
